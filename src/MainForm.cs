@@ -68,7 +68,7 @@ namespace AmtronUpdater
         /// </summary>
         private void StartButton_Click(object sender, EventArgs e)
         {
-            IPAddress usedIp = IPAddress.Parse("172.31.0.1");
+            IPAddress usedIp = IPAddress.Parse(Properties.Settings.Default.AmtronIpAddress);
             UInt64 usedPin = 0;
 
             try

@@ -12,5 +12,14 @@ namespace AmtronUpdater.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("172.31.0.1")]
+        public string AmtronIpAddress {
+            get {
+                return ((string)(this["AmtronIpAddress"]));
+            }
+        }
     }
 }
