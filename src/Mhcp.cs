@@ -193,6 +193,10 @@ namespace AmtronUpdater
 
                 isPinInvalid = httpResponse.StatusCode == HttpStatusCode.Forbidden;
             }
+            catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Forbidden)
+            {
+                isPinInvalid = true;
+            }
             catch (Exception ex)
             {
                 throw new Exception("Could not send MHCP GET request to: " + GetDisplayUrl(fullUrl), ex);

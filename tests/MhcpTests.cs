@@ -75,6 +75,13 @@ namespace AmtronUpdater.Tests
         }
 
         [Test]
+        public void IsPinDefinitivelyWrongOnlyForARefusedPin()
+        {
+            Assert.IsTrue(new Mhcp(StandInAddress, "4321").IsPinDefinitivelyWrong());
+            Assert.IsFalse(new Mhcp(StandInAddress, UserPin).IsPinDefinitivelyWrong());
+        }
+
+        [Test]
         public void ValidateWithoutBlockThrowsWithTheUrlWithoutPin()
         {
             Mhcp mhcp = new Mhcp(StandInAddress, UserPin);
