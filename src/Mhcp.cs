@@ -192,6 +192,7 @@ namespace AmtronUpdater
                 HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
 
                 isPinInvalid = httpResponse.StatusCode == HttpStatusCode.Forbidden;
+                httpResponse.Close();
             }
             catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Forbidden)
             {
