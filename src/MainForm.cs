@@ -57,7 +57,7 @@ namespace AmtronUpdater
         /// </summary>
         private void AmtronPinTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter)
+            if (e.KeyCode == Keys.Enter && StartButton.Enabled)
             {
                 StartButton_Click(sender, e);
             }

@@ -1,10 +1,12 @@
 /* MhcpTests.cs
  * 
- * Tests of the MHCP jobs against the station stand-in on 127.0.0.1.
+ * Tests of the update jobs against the station stand-in on 127.0.0.1.
  */
 
 using System;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using NUnit.Framework;
 using AmtronUpdater.Stubs;
 
@@ -56,6 +58,21 @@ namespace AmtronUpdater.Tests
 
             Assert.Greater(image.Length, 512);
             CollectionAssert.AreEqual(image, File.ReadAllBytes(imageFile));
+        }
+
+        [Test]
+        public void EnterInThePinBoxStartsNoUpdateWhileOneRuns()
+        {
+            using (MainForm form = new MainForm())
+            {
+                Control pinBox = form.Controls["AmtronPinTextBox"];
+                pinBox.Text = InstallationPin;
+                form.Controls["StartButton"].Enabled = false;
+
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pinBox, new object[] { new KeyEventArgs(Keys.Enter) });
+
+                Assert.AreNotEqual(ProgressBarStyle.Marquee, ((ProgressBar)form.Controls["StatusBar"]).Style);
+            }
         }
 
         [Test]
