@@ -205,13 +205,13 @@ namespace AmtronUpdater
                     {
                         try
                         {
-                            retryCnt += 1;
                             mhcp.SendSwBlock(Convert.ToBase64String(fileBlock.ToArray()));
                             System.Threading.Thread.Sleep(5);
                             break;
                         }
                         catch (TimeoutException)
                         {
+                            retryCnt += 1;
                             System.Threading.Thread.Sleep(30);
                         }
                     } // while
