@@ -236,6 +236,8 @@ namespace AmtronUpdater
                     throw new Exception("Firmware could not be validated or reboot failed. Please try again.", ex2);
                 }
 
+                Invoke((MethodInvoker)delegate
+                {
                 StatusBar.Style = ProgressBarStyle.Continuous;
                 StartButton.Enabled = true;
 
@@ -246,9 +248,12 @@ namespace AmtronUpdater
                                 + "and then check in the Service Interface, if the correct Firmware Version is installed.",
                                 "Success",
                                 MessageBoxButtons.OK);
+                });
             }
             catch (Exception ex)
             {
+                Invoke((MethodInvoker)delegate
+                {
                 StatusBar.Style = ProgressBarStyle.Continuous;
                 StartButton.Enabled = true;
 
@@ -273,6 +278,7 @@ namespace AmtronUpdater
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
                 }
+                });
             }
 
         }
