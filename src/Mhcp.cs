@@ -149,7 +149,7 @@ namespace AmtronUpdater
         {
             String fullUrl = GetFullUrl(AmtronIpAddress, AmtronPin, QsInfoUrl);
 
-            return IsPinInValid(fullUrl);
+            return IsPinInvalid(fullUrl);
         }
 
         #region ====================== Private ======================
@@ -172,7 +172,7 @@ namespace AmtronUpdater
         /// </summary>
         /// <param name="url">The full url with the pin and date in it.</param>
         /// <returns>True if the AMTRON answered with Forbidden.</returns>
-        private bool IsPinInValid(string url)
+        private bool IsPinInvalid(string url)
         {
             bool isPinInvalid = false;
 
