@@ -176,13 +176,11 @@ namespace AmtronUpdater
         {
             bool isPinInvalid = false;
 
-            String fullUrl = url;
-
             try
             {
                 var noCachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
-                HttpWebRequest httpRequest = (HttpWebRequest) WebRequest.Create(fullUrl);
+                HttpWebRequest httpRequest = (HttpWebRequest) WebRequest.Create(url);
                 httpRequest.CachePolicy = noCachePolicy;
                 httpRequest.Accept = "application/json";
 
@@ -200,7 +198,7 @@ namespace AmtronUpdater
             }
             catch (Exception ex)
             {
-                throw new Exception("Could not send MHCP GET request to: " + GetDisplayUrl(fullUrl), ex);
+                throw new Exception("Could not send MHCP GET request to: " + GetDisplayUrl(url), ex);
             }
 
             return isPinInvalid;
@@ -214,13 +212,12 @@ namespace AmtronUpdater
         private String SendMhcpGetRequest(string url)
         {
             String responseString = "";
-            String fullUrl = url;
 
             try
             {
                 var noCachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
 
-                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(fullUrl);
+                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpRequest.CachePolicy = noCachePolicy;
                 httpRequest.Accept = "application/json";
 
@@ -247,12 +244,12 @@ namespace AmtronUpdater
                 }
                 else
                 {
-                    throw new Exception("No success status received from: " + GetDisplayUrl(fullUrl));
+                    throw new Exception("No success status received from: " + GetDisplayUrl(url));
                 }
             }
             catch (Exception ex)
             {
-                throw new Exception("Could not send MHCP GET request to: " + GetDisplayUrl(fullUrl), ex);
+                throw new Exception("Could not send MHCP GET request to: " + GetDisplayUrl(url), ex);
             }
 
             return responseString;
