@@ -143,7 +143,6 @@ namespace AmtronUpdater
 
 
             using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-            using (StreamReader reader = new StreamReader(stream))
             {
                 updateFile = new byte[stream.Length];
                 stream.Read(updateFile, 0, updateFile.Length);
