@@ -324,9 +324,7 @@ namespace AmtronUpdater
             var rng = new RNGCryptoServiceProvider();
             rng.GetBytes(buf);
 
-            string formatedDateNumber = "";
-
-            formatedDateNumber = BitConverter.ToUInt32(buf, 0).ToString("D8");
+            string formatedDateNumber = BitConverter.ToUInt32(buf, 0).ToString("D8");
 
             relativeUrl = relativeUrl.StartsWith("/") ? relativeUrl : ("/" + relativeUrl);
 
